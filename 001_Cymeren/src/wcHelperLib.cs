@@ -22,10 +22,10 @@ namespace Cymeren
             return iElapsed;
         }
     }
-    public class wcHelperLib
+    public static class wcHelperLib
     {
 
-        public static DateTime FromBinaryToDateTime(string s)
+        public static DateTime FromBinaryToDateTime(this string s)
         {
             // Parse errors and null both return DateTime.MinValue, so callers cannot tell a bad
             // value from a real minimum.

@@ -6,6 +6,7 @@ using System.ServiceModel.Description;
 using System.ServiceModel.Dispatcher;
 
 using zalnoRa.msforums.ForumsServiceReference;
+using Message = System.ServiceModel.Channels.Message;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 
