@@ -150,13 +150,13 @@ namespace zalnoRa.Tests
             Assert.Equal(2, lines.Length);
             Assert.StartsWith("itpro.de-DE.csharp,11111111-0000-0000-0000-000000000002,9,=?utf-8?B?", lines[1]);
 
-            TreeView tv = NewsGroupLib.ViewNewsGroupFile(new TreeView());
+            TreeView tv = ProgramRun.OnUi(() => NewsGroupLib.ViewNewsGroupFile(new TreeView()));
             Assert.Equal(new[] { "devforums", "itpro" }, tv.Nodes.Cast<TreeNode>().Select(n => n.Text));
             Assert.Equal("de-DE", tv.Nodes[1].Nodes[0].Text);
             TreeNode group = tv.Nodes[1].Nodes[0].Nodes[0];
             Assert.Equal("csharp", group.Text);
             Assert.Equal("11111111-0000-0000-0000-000000000002", ((NewsGroupLib.TreeNodeTagData)group.Tag).ForumId);
-            tv = NewsGroupLib.ViewNewsGroupFileByLanguage(new TreeView());
+            tv = ProgramRun.OnUi(() => NewsGroupLib.ViewNewsGroupFileByLanguage(new TreeView()));
             Assert.Equal("de-DE", tv.Nodes[0].Text);
             Assert.Equal(new[] { "devforums", "itpro" }, tv.Nodes[0].Nodes.Cast<TreeNode>().Select(n => n.Text));
         }

@@ -268,7 +268,7 @@ namespace zalnoRa.msforums
     }
 
     // Save the current cache with an optional extension
-    public static bool SaveCache(string ext)
+    public static bool SaveCache(string ext = "")
     {
         try
         {

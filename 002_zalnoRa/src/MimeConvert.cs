@@ -7,7 +7,7 @@ using System.Web;
 
 namespace zalnoRa
 {
-    public class MailServerAPI
+    public class MimeConvert
     {
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace zalnoRa
         } //end TConfDesc
 
         
-        public MailServerAPI(string _cacheFile)
+        public MimeConvert(string _cacheFile)
         {
             CacheFileName = _cacheFile;
             LoadCache();
@@ -327,7 +327,7 @@ namespace zalnoRa
 
         private static string TextNewLinesToHtmlBr(string body)
         {
-            string s1 = body.Replace(MailServerAPI.TextLineBreak, MailServerAPI.HtmlLineBreak);
+            string s1 = body.Replace(MimeConvert.TextLineBreak, MimeConvert.HtmlLineBreak);
             return s1;
         }
 
@@ -387,7 +387,7 @@ namespace zalnoRa
             {
                 if (string.IsNullOrEmpty(rfc))
                     return;
-                string[] ss = MailServerAPI.ParseMessageID(rfc);
+                string[] ss = MimeConvert.ParseMessageID(rfc);
                 RfcMid = rfc;
                 GroupName = ss[0];
                 MessageId = ss[1];
