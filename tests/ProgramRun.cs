@@ -4,9 +4,11 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
+using System.ServiceModel;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using ForumsStub;
 using Xunit;
 
 namespace zalnoRa.Tests
@@ -14,10 +16,11 @@ namespace zalnoRa.Tests
     /// <summary>
     /// Runs the program in this process as Program.Main does (a Form1, then Application.Run on
     /// the UI thread), in a new working folder holding the settings and tests/data's
-    /// all.newsgroups.
+    /// all.newsgroups, against the forum stand-in serving tests/data.
     /// </summary>
     public class ProgramRun : IDisposable
     {
+        static List<ServiceHost> service;
         public static string Data = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data");
 
         // Mono's WinForms runs every BackgroundWorker event on the thread that made the first
@@ -57,6 +60,8 @@ namespace zalnoRa.Tests
 
         public ProgramRun(int port, params string[] settings)
         {
+            if (service == null)
+                service = ForumsService.Start(Data);
             Port = port;
             Environment.CurrentDirectory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "zalnoRa.tests." + Guid.NewGuid().ToString("N"))).FullName;
             File.Copy(Path.Combine(Data, "all.newsgroups"), "all.newsgroups");

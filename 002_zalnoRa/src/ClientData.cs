@@ -253,7 +253,7 @@ namespace zalnoRa
 									}
 									else
 									{
-										line = string.Format("{0} {1} {2} {3}", group, 1, result.MaxNNTPMessageIndex, "y");
+										line = string.Format("{0} {1} {2} {3}", group, result.MaxNNTPMessageIndex, 1, "y");
 									}
 									bool started = true;
 									if (wildmat.Length > 0)

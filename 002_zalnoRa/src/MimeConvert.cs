@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -296,7 +297,9 @@ namespace zalnoRa
         public static string ToHtml(string MsgBody)
         {
             MsgBody = MsgBody.Replace("\r", String.Empty);
-            MsgBody = HttpUtility.HtmlEncode(MsgBody);
+            // WebUtility, as HttpUtility does on .NET; Mono's HttpUtility swaps in the web config
+            // system, and the forum clients made at the next sign-in then find no endpoints.
+            MsgBody = WebUtility.HtmlEncode(MsgBody);
 
             
                 MsgBody = TextHttpToHttpLink(MsgBody);

@@ -263,7 +263,7 @@ namespace zalnoRa
             bool stop = false;
             // loop to receive all the data sent by the client.
             int nIdleTimeout = ctcp.userOptions.IdleTimeoutMins;
-            if (nIdleTimeout > 1)
+            if (nIdleTimeout > 0)
             {
                 ctcp.ReceiveTimeout = nIdleTimeout * 60 * 1000;
             }
@@ -516,6 +516,7 @@ namespace zalnoRa
                     string tmp = Path.GetTempPath();
                     string fn = string.Format("{0}post-{1}.tmp",tmp,ticks);
                     StreamWriter sw = new StreamWriter(fn);
+                    sw.NewLine = "\r\n"; // MimeMessage splits the headers on CRLF
                     StreamReader reader = new StreamReader(stream);
                     uint nLines = 0;
                     bool stop = false;
@@ -1132,7 +1133,7 @@ namespace zalnoRa
                         }
                         msgid = MailServerAPI.MakeMessageID(group, bm.Id, Constants.MessageIdDomain);
                     }
-                    string strMessageID = msgid;
+                    string strMessageID = MailServerAPI.MakeMessageID(group, bm.Id, Constants.MessageIdDomain);
 
                     ctcp.LastBriefMessage = bm;
                     ctcp.LastMessageId = strMessageID;
@@ -1766,8 +1767,7 @@ namespace zalnoRa
                     {
                         pattern = argv[2];
                     }
-                    ctcp.ListNewsGroups(pattern);
-                    return true;
+                    return ctcp.ListNewsGroups(pattern);
                 }
                 if (IsEqual(what, "NEWSGROUPS"))
                 {
@@ -1776,8 +1776,7 @@ namespace zalnoRa
                     {
                         pattern = argv[2];
                     }
-                    ctcp.ListNewsGroups(pattern, true);
-                    return true;
+                    return ctcp.ListNewsGroups(pattern, true);
                 }
                 ctcp.SendLog("215 not implemented yet\r\n");
                 ctcp.SendLog(".\r\n");
