@@ -27,6 +27,7 @@ namespace zalnoRa.Tests
             Assert.Equal("b1", mm.ContentHeader.cBoundary);
             Assert.Equal(2, mm.Parts.Count);
             MimeMessage plain = mm.Parts.First.Value, html = mm.Parts.Last.Value;
+            Assert.Equal(new[] { "content-type", "content-transfer-encoding" }, plain.Header.Keys);
             Assert.Equal("plain", plain.ContentHeader.cTypeKind);
             Assert.Equal("utf-8", plain.ContentHeader.Attributes["charset"]);
             Assert.Equal("base64", plain.ContentHeader.cEncoding);

@@ -459,7 +459,7 @@ namespace zalnoRa.Tests
                 Assert.Contains("References: " + seed, article);
                 Assert.Equal("<p><code>x</code></p></br></br>", article.Last());
 
-                Assert.Equal("240 article posted ok", nntp.Post("Newsgroups: " + G + "\r\nSubject: Parts\r\nContent-Type: multipart/mixed; boundary=\"=_b\"\r\n\r\n--=_b\r\n"
+                Assert.Equal("240 article posted ok", nntp.Post("Newsgroups: " + G + "\r\nSubject: Parts\r\nContent-Type: multipart/mixed; boundary=\"=_b\"\r\n\r\nThis is a multi-part message in MIME format.\r\n--=_b\r\n"
                     + "Content-Type: text/plain; charset=utf-8\r\nContent-Transfer-Encoding: base64\r\n\r\n" + Convert.ToBase64String(Encoding.UTF8.GetBytes("int x = 1;")) + "\r\n--=_b--"));
                 Assert.Equal("<pre>int x = 1;</pre></br></br>", Newest(nntp).Last());
 

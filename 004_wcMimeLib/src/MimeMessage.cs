@@ -80,6 +80,7 @@ namespace wcMimeLib
             try
             {
                 Header.Clear();
+                Parts.Clear();
                 // A null or empty argument makes the parse use Text instead.
                 if (string.IsNullOrEmpty(useThis))
                     useThis = m_text;
@@ -148,13 +149,15 @@ namespace wcMimeLib
                         // Quotes around the boundary parameter are removed before it is used to
                         // cut the body.
                         ContentHeader.cBoundary = ContentHeader.Attributes["boundary"].Replace("\"", "");
-                        string sEndBoundry = "\r\n--" + ContentHeader.cBoundary + "--\r\n";
-                        // With boundary "b", the body is cut at "\r\n--b\r\n" and at
-                        // "\r\n--b--\r\n". Each non-empty piece is then parsed recursively as its
-                        // own message.
-                        string[] splitMessage = m_body.Split(new string[] { "\r\n--" + ContentHeader.cBoundary + "\r\n", sEndBoundry }, StringSplitOptions.None);
-                        foreach (string s in splitMessage)
+                        string sEndBoundry = "\r\n--" + ContentHeader.cBoundary + "--";
+                        // With boundary "b", the body ends at "\r\n--b--" and is cut at each
+                        // "\r\n--b\r\n"; a CRLF put in front lets a first boundary at the very
+                        // start match too. The first piece is the preamble; each later non-empty
+                        // piece is then parsed recursively as its own message.
+                        string[] splitMessage = ("\r\n" + m_body).Split(new string[] { sEndBoundry }, 2, StringSplitOptions.None)[0].Split(new string[] { "\r\n--" + ContentHeader.cBoundary + "\r\n" }, StringSplitOptions.None);
+                        for (int i = 1; i < splitMessage.Length; i++)
                         {
+                            string s = splitMessage[i];
                             if (s.Length > 0)
                             {
                                 MimeMessage mimesub = new MimeMessage(s);
