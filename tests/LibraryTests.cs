@@ -91,7 +91,7 @@ namespace zalnoRa.Tests
         public void CacheLoadsMergesAndSaves()
         {
             File.WriteAllLines(Constants.AllNewsgroupsFile, new[] {
-                "devforums.en-US.general,11111111-0000-0000-0000-000000000001,12,General," + created.ToBinary(),
+                "devforums.en-US.general,11111111-0000-0000-0000-000000000001,12,General, and more," + created.ToBinary(),
                 "short,line",
                 "devforums.en-US.general,11111111-0000-0000-0000-00000000000f,13,Dupe",
                 "itpro.de-DE.netz,11111111-0000-0000-0000-000000000003,4,Netz" });
@@ -101,6 +101,7 @@ namespace zalnoRa.Tests
             MailServerAPI.TConfDesc cd = null;
             Assert.Equal(1, MailServerAPI.FindNewsGroup("devforums.en-US.general", ref cd));
             Assert.Equal("11111111-0000-0000-0000-000000000001", cd.ForumID);
+            Assert.Equal("General, and more", cd.Description);
             Assert.Equal(created, cd.CreateTime);
             Assert.Equal(12u, cd.HighNumber);
             Assert.Equal(4, MailServerAPI.FindNewsGroup("itpro.de-DE.netz", ref cd));

@@ -95,6 +95,16 @@ namespace zalnoRa.Tests
         }
 
         [Fact]
+        public void EachServiceSendsTheTicketItWasBuiltWith()
+        {
+            Guid forum = new Guid("11111111-0000-0000-0000-000000000002");
+            MicrosoftForumsService alice = new MicrosoftForumsService(Constants.FORUMSERVICE_WSHTTP, "service=x;user=alice");
+            new MicrosoftForumsService(Constants.FORUMSERVICE_WSHTTP, "");
+            Guid id = alice.Service.CreateQuestionThread(forum, "Mine", "text");
+            Assert.Equal("alice", alice.Service.GetMessage(forum, id).CreatedBy.DisplayName);
+        }
+
+        [Fact]
         public void SessionCommandsAnswer()
         {
             using (Nntp nntp = new Nntp(fx.Port))

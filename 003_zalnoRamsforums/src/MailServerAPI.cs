@@ -4,6 +4,7 @@ using System.Collections;
 using System.Linq;
 using System.Text;
 using System.IO;
+using System.Globalization;
 using System.Windows.Forms;
 using Cymeren;
 
@@ -70,19 +71,21 @@ namespace zalnoRa.msforums
     #region IEnumerator interface
 
     /// <summary>
-    /// Each call builds a new enumerator that has not moved yet, so Current and MoveNext never
-    /// advance through the cache; use GetEnumerator instead.
+    /// The walk through the cache that MoveNext started; Reset starts it again.
     /// </summary>
+    private IEnumerator walk = null;
     public object Current {
         get{
-            return ForumCache.GetEnumerator().Current;
+            return walk.Current;
         }
     }
 
     public bool MoveNext(){
-        return ForumCache.GetEnumerator().MoveNext();
+        if (walk == null)
+            walk = ForumCache.GetEnumerator();
+        return walk.MoveNext();
     }
-    public void Reset(){}
+    public void Reset(){ walk = null; }
     public IEnumerator GetEnumerator(){
         return ForumCache.GetEnumerator();
     }
@@ -108,14 +111,14 @@ namespace zalnoRa.msforums
         // Passing -1 numbers the forum by the current cache size, e.g. 40 cached forums gives
         // Number 40.
         cd.Number = (uint)(n == -1 ? TotalCache() : n);
-        cd.Description = parts[3];
+        cd.Description = parts.Length > 3 ? parts[3] : "";
         cd.ForumID = parts[1];
         cd.Brand = brand;
         cd.Language = lang;
         cd.UniqueName = uniq;
         cd.LowNumber = 1;
-        // Fields are name, forum id, high article number, description, then optional binary create
-        // and update times; a non-numeric third field throws FormatException.
+        // Fields are name, forum id, high article number, optional description, then optional
+        // binary create and update times; a non-numeric third field throws FormatException.
         cd.HighNumber = Convert.ToUInt32(parts[2]);
         if (parts.Length>4)
             cd.CreateTime = parts[4].FromBinaryToDateTime();
@@ -181,7 +184,7 @@ namespace zalnoRa.msforums
             // load.
             bool isFirstTime = ForumCache.Count==0;  // Only want to set IsNew=true if ForumCache is already loaded and we are adding new forums
 
-            using (StreamReader sr = new StreamReader(CacheFileName, Encoding.Default))
+            using (StreamReader sr = new StreamReader(CacheFileName, Encoding.UTF8))
             {
                 char[] seps = new char[] { ',' };
                 String line;
@@ -192,9 +195,15 @@ namespace zalnoRa.msforums
                     // possible.
                     n++; // Count which Forum Number
 
-                    // Unlimited split: a description holding commas is cut at the first comma and
-                    // the rest is read as CreateTime.
+                    // A plain description from an older record may hold commas: the fields after
+                    // it are the numeric times, so everything up to them is joined back into it.
                     string[] parts = line.Split(seps);
+                    int nTimes = 0;
+                    while (nTimes < 2 && parts.Length - nTimes > 4 && long.TryParse(parts[parts.Length - 1 - nTimes], NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out _))
+                        nTimes++;
+                    if (parts.Length - nTimes > 4)
+                        parts = parts.Take(3).Concat(new string[] { string.Join(",", parts, 3, parts.Length - nTimes - 3) })
+                                     .Concat(parts.Skip(parts.Length - nTimes)).ToArray();
                     if (parts.Length > 2)
                     {
                         //atomic.home.112, b52424ec-98f5-4510-8494-4a12710f7aad, 112, Atomic
@@ -380,7 +389,7 @@ namespace zalnoRa.msforums
             return ForumCache[name].ForumID;
         try
         {
-            using (StreamReader sr = new StreamReader(CacheFileName, Encoding.Default))
+            using (StreamReader sr = new StreamReader(CacheFileName, Encoding.UTF8))
             {
                 char[] seps = new char[] { ',' };
                 String line;

@@ -16,9 +16,9 @@ namespace zalnoRa.msforums
     {
         public ForumsServiceClient Service;
         /// <summary>
-        /// Static, so the ticket from the most recently built service is sent by every instance.
+        /// The ticket this service was built with; only its own requests send it.
         /// </summary>
-        private static string AuthTicket = string.Empty;
+        private string AuthTicket = string.Empty;
         private string[] _brands = null;
         /// <summary>
         /// Brands are fetched once from the service and then kept for the life of this object.
@@ -52,7 +52,7 @@ namespace zalnoRa.msforums
                     {
                         c.Endpoint.Behaviors.Remove(typeof(ServiceBehavior));
                     }
-                    c.Endpoint.Behaviors.Add(new ServiceBehavior());
+                    c.Endpoint.Behaviors.Add(new ServiceBehavior(AuthTicket));
                     return true;
                 }
             }
@@ -60,13 +60,19 @@ namespace zalnoRa.msforums
         }
         private class ServiceBehavior : IEndpointBehavior
         {
+            private string AuthTicket;
+            public ServiceBehavior(string _AuthTicket)
+            {
+                AuthTicket = _AuthTicket;
+            }
+
             public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)
             {
             }
 
             public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime behavior)
             {
-                behavior.MessageInspectors.Add(new ServiceMessageInspector());
+                behavior.MessageInspectors.Add(new ServiceMessageInspector(AuthTicket));
             }
 
             public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
@@ -80,6 +86,12 @@ namespace zalnoRa.msforums
 
         private class ServiceMessageInspector : IClientMessageInspector
         {
+            private string AuthTicket;
+            public ServiceMessageInspector(string _AuthTicket)
+            {
+                AuthTicket = _AuthTicket;
+            }
+
             public void AfterReceiveReply(ref Message reply, object correlationState)
             {
             }

@@ -95,8 +95,8 @@ namespace zalnoRa.msforums
             
         }
         /// <summary>
-        /// Creates the identity manager on first use, then a new identity on every call, replacing
-        /// any earlier one.
+        /// Creates the identity manager on first use, then a new identity on every call, closing
+        /// the handle of any earlier one.
         /// </summary>
         private bool CreateLoginIdentidy()
         {
@@ -105,6 +105,8 @@ namespace zalnoRa.msforums
                 if (oIDMgr == null)
                     if (!InitializeWindowsLive())
                         return false;
+                if (oID != null)
+                    oID.CloseIdentityHandle();
                 if (!String.IsNullOrEmpty(UserName))
                     oID = oIDMgr.CreateIdentity(UserName);
                 else
@@ -160,8 +162,10 @@ namespace zalnoRa.msforums
         {
             try
             {
-                // Throws NullReferenceException if called before any identity was created.
+                // Throws NullReferenceException if called before any identity was created. The
+                // closed identity is dropped, so that no later call closes it again.
                 oID.CloseIdentityHandle();
+                oID = null;
                 return true;
             }
             catch (WLLogOnException ex)

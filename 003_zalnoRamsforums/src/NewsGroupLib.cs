@@ -146,7 +146,7 @@ namespace zalnoRa.msforums
 			try
 			{
 				var fName = Constants.AllNewsgroupsFile;
-				using (var sr = new StreamReader(fName, Encoding.Default))
+				using (var sr = new StreamReader(fName, Encoding.UTF8))
 				{
 					var sep = new char[] { ',' };
 					string line;
@@ -155,9 +155,9 @@ namespace zalnoRa.msforums
 					{
 						lineCtr++;
 						string[] v = line.Split(sep);
-						// Only lines with at least three fields are used, but the Tag reads v[3],
-						// so a three-field line throws. Any exception stops the load, shows the
-						// message, and keeps the nodes added so far.
+						// Only lines with at least three fields are used; one with no description
+						// gets an empty one. Any exception stops the load, shows the message, and
+						// keeps the nodes added so far.
 						if (v.Length > 2)
 						{
 							var v0 = v[0].Split('.');
@@ -181,7 +181,7 @@ namespace zalnoRa.msforums
 										if (v0[1].CompareTo(brandNode.Nodes[j].Text) == 0)
 										{
 											// New Group, same brand and same language
-											brandNode.Nodes[j].Nodes.Add(ng).Tag = new TreeNodeTagData(brand, v[0], v[1], v[3]);
+											brandNode.Nodes[j].Nodes.Add(ng).Tag = new TreeNodeTagData(brand, v[0], v[1], v.Length > 3 ? v[3] : "");
 											bNewLanguage = false;
 											break;
 										}
@@ -198,7 +198,7 @@ namespace zalnoRa.msforums
 
 									// Create newgroup node
 									var ngNode = langNode.Nodes.Add(ng);
-									ngNode.Tag = new TreeNodeTagData(brand, v[0], v[1], v[3]);
+									ngNode.Tag = new TreeNodeTagData(brand, v[0], v[1], v.Length > 3 ? v[3] : "");
 									break;
 								}
 							}
@@ -210,7 +210,7 @@ namespace zalnoRa.msforums
 								// Create language node
 								var langNode = oBrand.Nodes.Add(lang);
 								var ngNode = langNode.Nodes.Add(ng);
-								ngNode.Tag = new TreeNodeTagData(brand, v[0], v[1], v[3]);
+								ngNode.Tag = new TreeNodeTagData(brand, v[0], v[1], v.Length > 3 ? v[3] : "");
 
 							}
 						}
@@ -239,7 +239,7 @@ namespace zalnoRa.msforums
 			try
 			{
 				var fName = Constants.AllNewsgroupsFile;
-				using (var sr = new StreamReader(fName, Encoding.Default))
+				using (var sr = new StreamReader(fName, Encoding.UTF8))
 				{
 					var sep = new char[] { ',' };
 					string line;
@@ -271,7 +271,7 @@ namespace zalnoRa.msforums
 										if (v0[0].CompareTo(langNode.Nodes[j].Text) == 0)
 										{
 											// New Group, same language and same brand
-											langNode.Nodes[j].Nodes.Add(ng).Tag = new TreeNodeTagData(brand, v[0], v[1], v[3]);
+											langNode.Nodes[j].Nodes.Add(ng).Tag = new TreeNodeTagData(brand, v[0], v[1], v.Length > 3 ? v[3] : "");
 											bBrand = false;
 											break;
 										}
@@ -285,7 +285,7 @@ namespace zalnoRa.msforums
 
 									// Create newgroup node
 									var ngNode = brandNode.Nodes.Add(ng);
-									ngNode.Tag = new TreeNodeTagData(brand, v[0], v[1], v[3]);
+									ngNode.Tag = new TreeNodeTagData(brand, v[0], v[1], v.Length > 3 ? v[3] : "");
 									break;
 								}
 							}
@@ -297,7 +297,7 @@ namespace zalnoRa.msforums
 								// Create brand node
 								var brandNode = oLang.Nodes.Add(brand);
 								var ngNode = brandNode.Nodes.Add(ng);
-								ngNode.Tag = new TreeNodeTagData(brand, v[0], v[1], v[3]);
+								ngNode.Tag = new TreeNodeTagData(brand, v[0], v[1], v.Length > 3 ? v[3] : "");
 							}
 						}
 						else
