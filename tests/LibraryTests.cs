@@ -129,6 +129,22 @@ namespace zalnoRa.Tests
         }
 
         [Fact]
+        public void GroupLineWithoutDescriptionLoads()
+        {
+            File.WriteAllLines(Constants.AllNewsgroupsFile, new[] {
+                "devforums.en-US.nodesc,11111111-0000-0000-0000-000000000004,2",
+                "itpro.de-DE.netz,11111111-0000-0000-0000-000000000003,4,Netz" });
+            Assert.True(MailServerAPI.LoadCache(true));
+            Assert.Equal("", MailServerAPI.Forums["devforums.en-US.nodesc"].Description);
+            Assert.Equal(2, MailServerAPI.TotalCache());
+
+            new MimeConvert(Constants.AllNewsgroupsFile);
+            Assert.True(MimeConvert.LoadCache());
+            MimeConvert.TConfDesc cd = null;
+            Assert.Equal(2, MimeConvert.FindNewsGroup("itpro.de-DE.netz", ref cd));
+        }
+
+        [Fact]
         public void GroupRecordsRoundTripThroughTheGroupFile()
         {
             ForumNewsGroup ng = new ForumNewsGroup { ForumId = new Guid("11111111-0000-0000-0000-000000000002"), Language = "de-DE", UniqueName = "c.sharp", Description = "Fragen, Antworten: \u00fc", MaxNNTPMessageIndex = 9 };

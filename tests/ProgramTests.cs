@@ -203,6 +203,9 @@ namespace zalnoRa.Tests
                 Assert.Equal(newsgroups, nntp.Lines());
                 nntp.Send("LIST ACTIVE *.EN-us.*");
                 Assert.Equal(active.Where(l => l.Contains(".en-US.")), nntp.Lines());
+                File.AppendAllText(Constants.AllNewsgroupsFile, "devforums.en-US.nodesc,11111111-0000-0000-0000-000000000004,0\r\n");
+                nntp.Send("LIST NEWSGROUPS");
+                Assert.Equal(newsgroups.Concat(new[] { "devforums.en-US.nodesc " }), nntp.Lines());
 
                 fx.Form.mySettings.EnableListCloseSession = true;
                 nntp.Send("LIST");
@@ -252,6 +255,10 @@ namespace zalnoRa.Tests
                 Assert.Equal("501 syntax error in newsgroup.", nntp.Send("GROUP general"));
                 Assert.Equal("501 DESIGN ERROR: GetProviderByBrand() failed.", nntp.Send("GROUP nobrand.en-US.general"));
                 Assert.Equal("411 no such newsgroup (cache): devforums.en-US.nothere", nntp.Send("GROUP devforums.en-US.nothere"));
+                File.AppendAllText(Constants.AllNewsgroupsFile, "devforums.en-US.badid,not-a-guid,1,\r\n");
+                Assert.StartsWith("403 GROUP EXCEPTION: devforums.en-US.badid - ", nntp.Send("GROUP devforums.en-US.badid"));
+                Assert.StartsWith("211 ", nntp.Send("GROUP devforums.en-US.general"));
+                File.Copy(Path.Combine(ProgramRun.Data, Constants.AllNewsgroupsFile), Constants.AllNewsgroupsFile, true);
             }
         }
 
@@ -337,7 +344,7 @@ namespace zalnoRa.Tests
                 Assert.Equal(new[] {
                     "Newsgroups: " + G, "From: \"anna [MVP]\" <>", "Date: Sun, 2 Nov 2025 11:00:00", "Subject: Re: First question",
                     "Message-ID: " + Mid(2), "References: " + Mid(1), "XRef: " + G + ":2", "Path: " + Constants.MessageIdDomain,
-                    "Content-Type: text/html; charget=\"UTF-8\";  format=flowed", "Content-Transfer-Encoding: 8bit",
+                    "Content-Type: text/html; charset=\"UTF-8\";  format=flowed", "Content-Transfer-Encoding: 8bit",
                     "X-Mailer: " + Form1.PRODUCT_TITLE_LONG, "X-ForumInfo: Answer; MVP; Stars=3; Post=1;", "X-Content-Type: text/sourcefragment" }, nntp.Lines());
                 Assert.Equal("221 3 " + Mid(3) + " Header Follows", nntp.Send("HEAD"));
                 Assert.Contains("X-ForumInfo: ProposedAnswer; MSFT; Post=1;", nntp.Lines());
@@ -442,11 +449,11 @@ namespace zalnoRa.Tests
         {
             using (Nntp nntp = new Nntp(fx.Port))
             {
-                Assert.Equal("240 article posted ok", nntp.Post("Newsgroups: " + G + "\r\nSubject: New thread\r\nFrom: me\r\n\r\nline one\r\nsee http://example.com/a?b=1"));
+                Assert.Equal("240 article posted ok", nntp.Post("Newsgroups: " + G + "\r\nSubject: New thread\r\nFrom: me\r\n\r\nline one\r\nsee http://example.com/a?b=1&c=2"));
                 List<string> article = Newest(nntp);
                 Assert.Contains("Subject: New thread", article);
                 Assert.Contains("From: \"" + Environment.UserName + "\" <>", article);
-                Assert.Equal("line one<br/>see <a href=\"http://example.com/a?b=1\" target=_blank>http://example.com/a?b=1</a></br></br>", article.Last());
+                Assert.Equal("line one<br/>see <a href=\"http://example.com/a?b=1&amp;c=2\" target=_blank>http://example.com/a?b=1&amp;c=2</a></br></br>", article.Last());
                 string thread = article.First(l => l.StartsWith("Message-ID: ")).Substring(12);
 
                 Assert.Equal("240 article posted ok", nntp.Post("References: <x@y> " + thread + "\r\nSubject: Re: New thread\r\n\r\nan answer"));
@@ -488,6 +495,12 @@ namespace zalnoRa.Tests
                 Assert.Equal("440 posting not allowed. Empty Message.", nntp.Post("Newsgroups: " + G + "\r\nSubject: Empty\r\n"));
                 Assert.Equal("440 posting not allowed. Newsgroup not found: nobrand.en-US.x", nntp.Post("Newsgroups: nobrand.en-US.x\r\nSubject: x\r\n\r\nx"));
                 Assert.Equal("440 posting not allowed. Reply not accepted by provider.", nntp.Post("References: <" + G + "!22222222-0000-0000-0000-000000000009@x>\r\nSubject: x\r\n\r\nx"));
+                using (Nntp cut = new Nntp(fx.Port))
+                {
+                    Assert.StartsWith("340", cut.Send("POST"));
+                    cut.Write("Newsgroups: " + G + "\r\nSubject: Cut off\r\n\r\nhalf");
+                }
+                Assert.True(ProgramRun.WaitFor(() => fx.OnForm(() => fx.Form.txtConnectsCurrent.Text) == "1"), "a session cut off in an article did not end");
                 Assert.Equal(before, nntp.Send("GROUP " + G));
             }
         }

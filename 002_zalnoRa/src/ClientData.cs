@@ -28,6 +28,7 @@ namespace zalnoRa
 		public uint SessionId;
 		public Form1 MainWindow;
 		public string LastMessageId = string.Empty;
+		private static readonly object sessionLogLock = new object();
 		public ClientData(Socket tcp, uint _SessionId, MySettings opts, Form1 _frm)
 		{
 			MainWindow = _frm;
@@ -88,9 +89,9 @@ namespace zalnoRa
 			string s1 = string.Format("{0}.{1}.{2}", SessionId.ToString().PadLeft(4, '0') , nCommandCount.ToString().PadLeft(4, '0'), nServerResponses.ToString().PadLeft(4, '0'));
 			try
 			{
-				// Sessions share one log file opened with FileShare.ReadWrite; the lock is per
-				// session object, so separate sessions can append at the same moment.
-				lock (this)
+				// Sessions share one log file opened with FileShare.ReadWrite; one lock for all
+				// sessions keeps their appends apart.
+				lock (sessionLogLock)
 				{
 					using (StreamWriter outfile = new StreamWriter(File.Open(Form1.SESSION_LOG_FILE, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)))
 					{
@@ -161,7 +162,7 @@ namespace zalnoRa
 							{
 								if (ShowDesc)
 								{
-									string asciinewDesciption = NewsGroupLib.DecodeDescription(arrInfo[3]);
+									string asciinewDesciption = arrInfo.Length > 3 ? NewsGroupLib.DecodeDescription(arrInfo[3]) : "";
 									if (arrInfo.Length > 1)
 										desc = " " + asciinewDesciption;
 								}

@@ -47,7 +47,7 @@ namespace zalnoRa
             try
             {
                 ForumCache.Clear();
-                using (var stream = new StreamReader(CacheFileName, Encoding.Default))
+                using (var stream = new StreamReader(CacheFileName, Encoding.UTF8))
                 {
 
                     char[] DELIMITERS = new char[] { ',' };
@@ -58,8 +58,7 @@ namespace zalnoRa
                     {
                         y++;
                         {
-                            // A line with exactly three fields passes the length check, but sL[3]
-                            // then throws, which ends the whole load.
+                            // A line with exactly three fields has no description.
                             string[] sL = s.Split(DELIMITERS, 4);
 
                             if (sL.Length > 2)
@@ -73,7 +72,7 @@ namespace zalnoRa
                                 // The number is the line's 1-based position in the file, so
                                 // reordering the file changes group numbers.
                                 cd.Number = y; 
-                                cd.Description = sL[3];
+                                cd.Description = sL.Length > 3 ? sL[3] : "";
                                 cd.ForumID = sL[1]; 
                         
                                 cd.Language = sLang;
@@ -121,7 +120,7 @@ namespace zalnoRa
                 string sName = "";
                 sName = CacheFileName;
                 
-                using (var stream = new StreamReader(sName, Encoding.Default))
+                using (var stream = new StreamReader(sName, Encoding.UTF8))
                 {
 
                     char[] DELIMITERS = new char[] { ',' };
@@ -312,10 +311,10 @@ namespace zalnoRa
         }
 
         /// <summary>
-        /// Matches ftp, http and https URLs. The &amp; in the character class lets the match run
-        /// through encoded entities such as &amp;amp;.
+        /// Matches ftp, http and https URLs. The &amp; and ; in the character class let the match
+        /// run through encoded entities such as &amp;amp;.
         /// </summary>
-        private static readonly Regex TextHttpToHttpLinkRegex = new Regex(@"(((f|ht){1}tps?://)[-a-zA-Z0-9@:%_\+.~#?&//=]+)", RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant | RegexOptions.Multiline);
+        private static readonly Regex TextHttpToHttpLinkRegex = new Regex(@"(((f|ht){1}tps?://)[-a-zA-Z0-9@:%_\+.~#?&;//=]+)", RegexOptions.Compiled | RegexOptions.IgnoreCase | RegexOptions.CultureInvariant | RegexOptions.Multiline);
 
         private static string TextHttpToHttpLink(string text)
         {

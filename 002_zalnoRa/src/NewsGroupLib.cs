@@ -155,7 +155,7 @@ namespace zalnoRa
             {
                 string sName = "";
                 sName = Form1.ALL_NEWSGROUPS_FILE;
-                using (var stream = new StreamReader(sName, Encoding.Default))
+                using (var stream = new StreamReader(sName, Encoding.UTF8))
                 {
                     char[] DELIMITERS = new char[] { ',' };
                     string s;
@@ -189,7 +189,7 @@ namespace zalnoRa
                                             // language node exists, EN-US, etc....
                                             if (ss[1].CompareTo(tn0.Nodes[z].Text) == 0)
                                             {
-                                                tn0.Nodes[z].Nodes.Add(ss[2]).Tag = parts[3];
+                                                tn0.Nodes[z].Nodes.Add(ss[2]).Tag = parts.Length > 3 ? parts[3] : "";
                                                 bFound0 = false;
                                                 break;
                                             }
@@ -203,7 +203,7 @@ namespace zalnoRa
                                         //the brand exists but the language does not
                                         TreeNode tn1 = tn0.Nodes.Add(ss[1]);
                                         TreeNode tn2 = tn1.Nodes.Add(ss[2]);
-                                        tn2.Tag = parts[3];
+                                        tn2.Tag = parts.Length > 3 ? parts[3] : "";
                                         break;
 
                                     }
@@ -214,7 +214,7 @@ namespace zalnoRa
                                     TreeNode tn = tv.Nodes.Add(ss[0]);
                                     TreeNode tn1 = tn.Nodes.Add(ss[1]);
                                     TreeNode tn2 = tn1.Nodes.Add(ss[2]);
-                                    tn2.Tag = parts[3];
+                                    tn2.Tag = parts.Length > 3 ? parts[3] : "";
                                 }
                             }
                             else
@@ -251,7 +251,7 @@ namespace zalnoRa
             {
                 string sName = "";
                 sName = Form1.ALL_NEWSGROUPS_FILE;
-                using (var stream = new StreamReader(sName, Encoding.Default))
+                using (var stream = new StreamReader(sName, Encoding.UTF8))
                 {
                     char[] DELIMITERS = new char[] { ',' };
                     string s;
@@ -285,7 +285,7 @@ namespace zalnoRa
                                             // brand node exists
                                             if (sBrand.CompareTo(tn0.Nodes[z].Text) == 0)
                                             {
-                                                tn0.Nodes[z].Nodes.Add(ss[2]).Tag = parts[3];
+                                                tn0.Nodes[z].Nodes.Add(ss[2]).Tag = parts.Length > 3 ? parts[3] : "";
                                                 bFound0 = false;
                                                 break;
                                             }
@@ -297,7 +297,7 @@ namespace zalnoRa
                                         //the language exists but the brand does not
                                         TreeNode tn1 = tn0.Nodes.Add(sBrand);
                                         TreeNode tn2 = tn1.Nodes.Add(sGroup);
-                                        tn2.Tag = parts[3];
+                                        tn2.Tag = parts.Length > 3 ? parts[3] : "";
                                         break;
 
                                     }
@@ -308,7 +308,7 @@ namespace zalnoRa
                                     TreeNode tn = tv.Nodes.Add(sLanguage);
                                     TreeNode tn1 = tn.Nodes.Add(sBrand);
                                     TreeNode tn2 = tn1.Nodes.Add(sGroup);
-                                    tn2.Tag = parts[3];
+                                    tn2.Tag = parts.Length > 3 ? parts[3] : "";
                                 }
                             }
                             else
@@ -380,7 +380,7 @@ namespace zalnoRa
             }
             catch (Exception e0)
             {
-
+                throw; // the caller must not take a partly written file for a whole one
             }
             
             return tv;
@@ -431,7 +431,7 @@ namespace zalnoRa
             }
             catch (Exception e0)
             {
-
+                throw; // the caller must not take a partly written file for a whole one
             }
 
             return tv;

@@ -147,6 +147,12 @@ namespace zalnoRa
                 StartupEvent.Set();
                 return;
             }
+            catch (Exception exc)
+            {
+                bwAsync.ReportProgress(0, string.Format("! Init Exception: {0}", exc.Message));
+                StartupEvent.Set();
+                return;
+            }
 
                 try
                 {
@@ -511,11 +517,13 @@ namespace zalnoRa
                 ctcp.SendLog("340 send article to be posted. End with <CR-LF>.<CR-LF>\r\n");
                 long ticks = System.DateTime.Now.Ticks;
                 var stream = ctcp.GetStream();
+                string fn = string.Empty;
+                StreamWriter sw = null;
                 try
                 {
                     string tmp = Path.GetTempPath();
-                    string fn = string.Format("{0}post-{1}.tmp",tmp,ticks);
-                    StreamWriter sw = new StreamWriter(fn);
+                    fn = string.Format("{0}post-{1}.tmp",tmp,ticks);
+                    sw = new StreamWriter(fn);
                     sw.NewLine = "\r\n"; // MimeMessage splits the headers on CRLF
                     StreamReader reader = new StreamReader(stream);
                     uint nLines = 0;
@@ -523,15 +531,19 @@ namespace zalnoRa
                     while (!stop)
                     {
                         string strLine = reader.ReadLine();
+                        if (strLine == null)
+                        {
+                            break; // the client went away before the end of the article
+                        }
                         if (strLine == ".")
                         {
                             stop = true;
                             break;
                         }
                         // unescape lines with leading dots
-                        if (strLine == "..")
+                        if (strLine.StartsWith(".."))
                         {
-                            strLine = ".";
+                            strLine = strLine.Substring(1);
                         }
                         nLines++;
                         sw.WriteLine(strLine);
@@ -549,14 +561,18 @@ namespace zalnoRa
                         {
                             ctcp.SendLog("440 {0}\r\n",reason);
                         }
-                        
+                        wcHelperLib.DeleteFile(fn);
                         return true;
                     }
                     wcHelperLib.DeleteFile(fn);
                 }
                 catch (Exception)
                 {
-
+                    if (sw != null)
+                    {
+                        sw.Close();
+                        wcHelperLib.DeleteFile(fn);
+                    }
                 }
                 ctcp.SendLog("441 - posting failed\r\n");
                 return true;
@@ -747,9 +763,9 @@ namespace zalnoRa
                     return true;
 
                 }
-                catch (Exception)
+                catch (Exception exc)
                 {
-
+                    reason += " " + exc.Message;
                 }
                 return false;
             }
@@ -814,7 +830,8 @@ namespace zalnoRa
                     catch (Exception exc)
                     {
                         ctcp.MainWindow.Invoke(ctcp.MainWindow.proc, new object[] { string.Format("! onGROUP: {0}", exc.Message) });
-                        return false;
+                        ctcp.SendLog("403 GROUP EXCEPTION: {0} - {1}\r\n", group, exc.Message);
+                        return true;
                     }
                     
                     string fixname = string.Format("{0}.{1}.{2}", prefix, fg.Language, (fg.UniqueName));
@@ -1226,7 +1243,7 @@ namespace zalnoRa
                     }
                     strHeader += "XRef: " + strIdentity + "\r\n";
                     strHeader += "Path: " + Constants.MessageIdDomain + "\r\n";
-                    strHeader += "Content-Type: text/html; charget=\"UTF-8\";  format=flowed\r\n";
+                    strHeader += "Content-Type: text/html; charset=\"UTF-8\";  format=flowed\r\n";
                     strHeader += "Content-Transfer-Encoding: 8bit\r\n";
                     if (strLines != "")
                     {
@@ -1242,7 +1259,9 @@ namespace zalnoRa
 
                     ctcp.SendLog("{0}.\r\n", strHeader);
 
-                    ctcp.CurrentGroupLastArticleNumber = nArticle;
+                    // HEAD by message-id leaves the current article number as it was.
+                    if (nArticle != 0)
+                        ctcp.CurrentGroupLastArticleNumber = nArticle;
                     return true;
                 }
                 catch (Exception exc)
@@ -1608,7 +1627,7 @@ namespace zalnoRa
                     }
                     strHeader += "XRef: " + strIdentity + "\r\n";
                     strHeader += "Path: " + Constants.MessageIdDomain + "\r\n";
-                    strHeader += "Content-Type: text/html; charget=\"UTF-8\";  format=flowed\r\n";
+                    strHeader += "Content-Type: text/html; charset=\"UTF-8\";  format=flowed\r\n";
                     strHeader += "Content-Transfer-Encoding: 8bit\r\n";
                     if (strLines != "")
                     {
@@ -1876,7 +1895,7 @@ namespace zalnoRa
                     ctcp.SendLog(".\r\n");
                     if (ctcp.userOptions.EnableSmartNewGroups)
                     {
-                        lock (this)
+                        lock (Constants.msForums)
                         {
                             Constants.msForums.ActiveNewGroups -= 1;
                             Constants.msForums.dtActiveNewGroups = DateTime.MinValue;
