@@ -149,12 +149,12 @@ namespace wcMimeLib
                         // Quotes around the boundary parameter are removed before it is used to
                         // cut the body.
                         ContentHeader.cBoundary = ContentHeader.Attributes["boundary"].Replace("\"", "");
-                        string sEndBoundry = "\r\n--" + ContentHeader.cBoundary + "--";
+                        string sEndBoundary = "\r\n--" + ContentHeader.cBoundary + "--";
                         // With boundary "b", the body ends at "\r\n--b--" and is cut at each
                         // "\r\n--b\r\n"; a CRLF put in front lets a first boundary at the very
                         // start match too. The first piece is the preamble; each later non-empty
                         // piece is then parsed recursively as its own message.
-                        string[] splitMessage = ("\r\n" + m_body).Split(new string[] { sEndBoundry }, 2, StringSplitOptions.None)[0].Split(new string[] { "\r\n--" + ContentHeader.cBoundary + "\r\n" }, StringSplitOptions.None);
+                        string[] splitMessage = ("\r\n" + m_body).Split(new string[] { sEndBoundary }, 2, StringSplitOptions.None)[0].Split(new string[] { "\r\n--" + ContentHeader.cBoundary + "\r\n" }, StringSplitOptions.None);
                         for (int i = 1; i < splitMessage.Length; i++)
                         {
                             string s = splitMessage[i];

@@ -282,13 +282,13 @@ namespace zalnoRa.msforums
         try
         {
             string filename = CacheFileName + ext;
-            using (StreamWriter newTask = new StreamWriter(filename))
+            using (StreamWriter sw = new StreamWriter(filename))
             {
                 foreach (KeyValuePair<string, TConfDesc> conf in ForumCache)
                 {
                     // Writes five fields; UpdateTime is not saved, so it is rebuilt from the
                     // reload time on the next merge.
-                    newTask.WriteLine("{0},{1},{2},{3},{4}", conf.Key, conf.Value.ForumID, conf.Value.HighNumber, conf.Value.Description,conf.Value.CreateTime.ToBinary());
+                    sw.WriteLine("{0},{1},{2},{3},{4}", conf.Key, conf.Value.ForumID, conf.Value.HighNumber, conf.Value.Description,conf.Value.CreateTime.ToBinary());
                 }
             }
             return true;

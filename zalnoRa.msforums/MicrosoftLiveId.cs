@@ -83,7 +83,7 @@ namespace zalnoRa.msforums
         {
             if (oID == null)
             {
-                if (!CreateLoginIdentidy())
+                if (!CreateLoginIdentity())
                     return false;
             }
 
@@ -98,7 +98,7 @@ namespace zalnoRa.msforums
         /// Creates the identity manager on first use, then a new identity on every call, closing
         /// the handle of any earlier one.
         /// </summary>
-        private bool CreateLoginIdentidy()
+        private bool CreateLoginIdentity()
         {
             try
             {
@@ -122,7 +122,7 @@ namespace zalnoRa.msforums
 
         public bool Login()
         {
-            if (!CreateLoginIdentidy())
+            if (!CreateLoginIdentity())
                 return false;
             
             try

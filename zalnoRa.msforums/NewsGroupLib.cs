@@ -43,12 +43,12 @@ namespace zalnoRa.msforums
 		/// <summary>
 		/// Builds one line: brand.language.name,forumId,maxIndex,description,timestamp,0. Dots are
 		/// removed from UniqueName so that the first field always splits into exactly three parts
-		/// when the file is read back. A dtBinrary of -1 means "now".
+		/// when the file is read back. A dtBinary of -1 means "now".
 		/// </summary>
-		public static String MakeAllNewsGroupsRecord(string brand, ForumNewsGroup ng, long dtBinrary)
+		public static String MakeAllNewsGroupsRecord(string brand, ForumNewsGroup ng, long dtBinary)
 		{
-			if (dtBinrary == -1)
-				dtBinrary = DateTime.UtcNow.ToBinary();
+			if (dtBinary == -1)
+				dtBinary = DateTime.UtcNow.ToBinary();
 
 			// Commas inside UniqueName are not escaped, so such a name would shift the fields of
 			// its record.
@@ -60,7 +60,7 @@ namespace zalnoRa.msforums
 				ng.ForumId,
 				ng.MaxNNTPMessageIndex,
 				EncodeDescription(ng.Description),
-				dtBinrary,
+				dtBinary,
 				"0");
 			return s;
 		}

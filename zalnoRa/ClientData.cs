@@ -145,11 +145,11 @@ namespace zalnoRa
 						const int delay_factor = 50;
 						// With unbuffered sending, the loop pauses 50 ms after every 50 lines so
 						// the reader's receive side is not flooded.
-						const int EMERGENCY_POWER_COUNT = delay_factor;
-						int emergencyPowerCount = EMERGENCY_POWER_COUNT;
+						const int LINES_PER_PAUSE = delay_factor;
+						int linesUntilPause = LINES_PER_PAUSE;
 						while ((line = sr.ReadLine()) != null)
 						{
-							bool started = true;
+							bool matched = true;
 							string desc = "";
 							string group = "";
 							// A cache line is comma separated: group name first, the high article
@@ -157,14 +157,14 @@ namespace zalnoRa
 							string[] arrInfo = line.Split(delimiters);
 							group = arrInfo[0];
 							if (wildmat.Length > 0)
-								started = Cymeren.wcHelperLib.FileMaskMatch(group, wildmat);
-							if (started)
+								matched = Cymeren.wcHelperLib.FileMaskMatch(group, wildmat);
+							if (matched)
 							{
 								if (ShowDesc)
 								{
-									string asciinewDesciption = arrInfo.Length > 3 ? NewsGroupLib.DecodeDescription(arrInfo[3]) : "";
+									string decodedDescription = arrInfo.Length > 3 ? NewsGroupLib.DecodeDescription(arrInfo[3]) : "";
 									if (arrInfo.Length > 1)
-										desc = " " + asciinewDesciption;
+										desc = " " + decodedDescription;
 								}
 								else
 								{
@@ -180,11 +180,11 @@ namespace zalnoRa
 								{
 									SendLog("{0}", sout);
 									sout = "";
-									emergencyPowerCount--;
-									if ((block_size == -1) && (delay_factor > 0) && (emergencyPowerCount <= 0))
+									linesUntilPause--;
+									if ((block_size == -1) && (delay_factor > 0) && (linesUntilPause <= 0))
 									{
 										Thread.Sleep(delay_factor);
-										emergencyPowerCount = EMERGENCY_POWER_COUNT;
+										linesUntilPause = LINES_PER_PAUSE;
 									}
 
 								}
@@ -256,10 +256,10 @@ namespace zalnoRa
 									{
 										line = string.Format("{0} {1} {2} {3}", group, result.MaxNNTPMessageIndex, 1, "y");
 									}
-									bool started = true;
+									bool matched = true;
 									if (wildmat.Length > 0)
-										started = Cymeren.wcHelperLib.FileMaskMatch(group, wildmat);
-									if (started)
+										matched = Cymeren.wcHelperLib.FileMaskMatch(group, wildmat);
+									if (matched)
 									{
 										if (block_size == 0) // unlimited
 										{

@@ -52,11 +52,11 @@ namespace zalnoRa
 
                     char[] DELIMITERS = new char[] { ',' };
                     string s;
-                    uint y = 0;
+                    uint nLine = 0;
                     while ((s = stream.ReadLine()) != null)
                     // each line: brand.language.group,forumid,maxindex,description
                     {
-                        y++;
+                        nLine++;
                         {
                             // A line with exactly three fields has no description.
                             string[] sL = s.Split(DELIMITERS, 4);
@@ -71,7 +71,7 @@ namespace zalnoRa
                                 cd.Name = sL[0];
                                 // The number is the line's 1-based position in the file, so
                                 // reordering the file changes group numbers.
-                                cd.Number = y; 
+                                cd.Number = nLine; 
                                 cd.Description = sL.Length > 3 ? sL[3] : "";
                                 cd.ForumID = sL[1]; 
                         

@@ -172,17 +172,15 @@ namespace zalnoRa
                             {
                                 string[] ss = parts[0].Split(new char[] { '.' });
                                 //we will search the first tree for the current brand if not add it.
-                                bool bFound = true;
-                                // bFound is true while the brand has not been found, so it is
-                                // inverted against its name.
+                                bool bNewBrand = true;
                                 for (int i = 0; i < tv.Nodes.Count; i++)
                                 {
                                     //the brand node exists
                                     if (ss[0].CompareTo(tv.Nodes[i].Text) == 0)
                                     {
-                                        bFound = false;
+                                        bNewBrand = false;
                                         TreeNode tn0 = tv.Nodes[i];
-                                        bool bFound0 = true;
+                                        bool bNewLanguage = true;
                                         int z;
                                         for (z = 0; z < tn0.Nodes.Count; z++)
                                         {
@@ -190,14 +188,14 @@ namespace zalnoRa
                                             if (ss[1].CompareTo(tn0.Nodes[z].Text) == 0)
                                             {
                                                 tn0.Nodes[z].Nodes.Add(ss[2]).Tag = parts.Length > 3 ? parts[3] : "";
-                                                bFound0 = false;
+                                                bNewLanguage = false;
                                                 break;
                                             }
                                         }
 
                                         // The group was added under an existing language node, so
                                         // stop scanning brands.
-                                        if (!bFound0) //No point creating a node that already exists
+                                        if (!bNewLanguage) //No point creating a node that already exists
                                             break;
 
                                         //the brand exists but the language does not
@@ -209,7 +207,7 @@ namespace zalnoRa
                                     }
                                 }
 
-                                if (bFound)
+                                if (bNewBrand)
                                 {
                                     TreeNode tn = tv.Nodes.Add(ss[0]);
                                     TreeNode tn1 = tn.Nodes.Add(ss[1]);
@@ -270,15 +268,15 @@ namespace zalnoRa
                                 string sGroup = ss[2];
 
                                 //we will search the first tree for the current language if not add it.
-                                bool bFound = true;
+                                bool bNewLanguage = true;
                                 for (int i = 0; i < tv.Nodes.Count; i++)
                                 {
                                     //the language node exists
                                     if (sLanguage.CompareTo(tv.Nodes[i].Text) == 0)
                                     {
-                                        bFound = false;
+                                        bNewLanguage = false;
                                         TreeNode tn0 = tv.Nodes[i];
-                                        bool bFound0 = true;
+                                        bool bNewBrand = true;
                                         int z;
                                         for (z = 0; z < tn0.Nodes.Count; z++)
                                         {
@@ -286,12 +284,12 @@ namespace zalnoRa
                                             if (sBrand.CompareTo(tn0.Nodes[z].Text) == 0)
                                             {
                                                 tn0.Nodes[z].Nodes.Add(ss[2]).Tag = parts.Length > 3 ? parts[3] : "";
-                                                bFound0 = false;
+                                                bNewBrand = false;
                                                 break;
                                             }
                                         }
 
-                                        if (!bFound0) //No point creating a node that already exists
+                                        if (!bNewBrand) //No point creating a node that already exists
                                             break;
 
                                         //the language exists but the brand does not
@@ -303,7 +301,7 @@ namespace zalnoRa
                                     }
                                 }
 
-                                if (bFound)
+                                if (bNewLanguage)
                                 {
                                     TreeNode tn = tv.Nodes.Add(sLanguage);
                                     TreeNode tn1 = tn.Nodes.Add(sBrand);

@@ -1382,9 +1382,9 @@ namespace zalnoRa
 
                     ctcp.SendLog("221 Header follows\r\n");
                     int n = 0;
-                    foreach (KeyValuePair<int, ForumsServiceReference.BriefMessage> ffm in bmsgs)
+                    foreach (KeyValuePair<int, ForumsServiceReference.BriefMessage> kvp in bmsgs)
                     {
-                        var bm = ffm.Value;
+                        var bm = kvp.Value;
 
                         n++;
                         string strReplyid = "";
