@@ -14,12 +14,9 @@ namespace Cymeren
         }
         public int Elapsed()
         {
-            TimeSpan ts = System.DateTime.Now.Subtract(dtStart);
-            double dElapsed = ts.TotalMilliseconds;
             // Convert.ToInt32 rounds, and throws OverflowException after about 24.8 days
             // (int.MaxValue ms).
-            int iElapsed = Convert.ToInt32(dElapsed);
-            return iElapsed;
+            return Convert.ToInt32(System.DateTime.Now.Subtract(dtStart).TotalMilliseconds);
         }
     }
     public static class wcHelperLib

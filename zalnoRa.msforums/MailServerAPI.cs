@@ -462,8 +462,7 @@ namespace zalnoRa.msforums
     {
         try
         {
-            string[] parts = mid.Split(new string[] { "!", "@", "<", ">" }, StringSplitOptions.RemoveEmptyEntries);
-            return parts;
+            return mid.Split(new string[] { "!", "@", "<", ">" }, StringSplitOptions.RemoveEmptyEntries);
         }
         catch (Exception)
         {
@@ -498,9 +497,8 @@ namespace zalnoRa.msforums
         }
         public static string Dump()
         {
-            string r = string.Format("PreTotal: {0} NewTotal: {1} Added: {2} Dupes: {3} Updated: {4}",
+            return string.Format("PreTotal: {0} NewTotal: {1} Added: {2} Dupes: {3} Updated: {4}",
                                             PreTotal,  NewTotal,     Added,     Dupes,    Updated);
-            return r;
         }
     }
 

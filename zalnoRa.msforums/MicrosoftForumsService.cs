@@ -43,7 +43,7 @@ namespace zalnoRa.msforums
             AuthTicket = _AuthTicket;
             if (Service != null)
             {
-                ClientBase<IForumsService> c = (ClientBase<IForumsService>)Service;
+                ClientBase<IForumsService> c = Service;
                 if (c != null)
                 {
                     // Removing any earlier copy keeps one inspector per endpoint, so the header is

@@ -57,7 +57,7 @@ namespace zalnoRa.msforums
             try
             {
                 oIDMgr = IdentityManager.CreateInstance(AppId, AppName);
-                return (oIDMgr == null) ? false : true;
+                return oIDMgr != null;
             }
             catch (WLLogOnException ex)
             {

@@ -55,14 +55,13 @@ namespace zalnoRa.msforums
 			string ngName = ng.UniqueName.Replace(".", "");
 			string title = string.Format("{0}.{1}.{2}", brand, ng.Language, ngName);
 
-			string s = string.Format("{0},{1},{2},{3},{4},{5}",
+			return string.Format("{0},{1},{2},{3},{4},{5}",
 				title,
 				ng.ForumId,
 				ng.MaxNNTPMessageIndex,
 				EncodeDescription(ng.Description),
 				dtBinary,
 				"0");
-			return s;
 		}
 		/// <summary>
 		/// Call with nStart = 0 to delete the current file
@@ -150,10 +149,8 @@ namespace zalnoRa.msforums
 				{
 					var sep = new char[] { ',' };
 					string line;
-					int lineCtr = 0, badLineCtr = 0;
 					while ((line = sr.ReadLine()) != null)
 					{
-						lineCtr++;
 						string[] v = line.Split(sep);
 						// Only lines with at least three fields are used; one with no description
 						// gets an empty one. Any exception stops the load, shows the message, and
@@ -214,8 +211,6 @@ namespace zalnoRa.msforums
 
 							}
 						}
-						else
-							badLineCtr += 1;
 					}
 				}
 
@@ -243,10 +238,8 @@ namespace zalnoRa.msforums
 				{
 					var sep = new char[] { ',' };
 					string line;
-					int lineCtr = 0, badLineCtr = 0;
 					while ((line = sr.ReadLine()) != null)
 					{
-						lineCtr++;
 						string[] v = line.Split(sep);
 						if (v.Length > 2)
 						{
@@ -300,8 +293,6 @@ namespace zalnoRa.msforums
 								ngNode.Tag = new TreeNodeTagData(brand, v[0], v[1], v.Length > 3 ? v[3] : "");
 							}
 						}
-						else
-							badLineCtr += 1;
 					}
 				}
 

@@ -15,8 +15,7 @@ namespace zalnoRa
 
         public int Elapsed()
         {
-            double iElapsed = DateTime.Now.Subtract(dtStart).TotalMilliseconds;
-            return Convert.ToInt32(iElapsed);
+            return Convert.ToInt32(DateTime.Now.Subtract(dtStart).TotalMilliseconds);
         }
     }
 }

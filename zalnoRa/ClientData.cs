@@ -60,14 +60,12 @@ namespace zalnoRa
 		{
 			var bytes = System.Text.Encoding.ASCII.GetBytes(s);
 			NetworkStream networkStream = GetStream();
-			var bCanWrite = networkStream.CanWrite;
 			networkStream.Write(bytes, 0, bytes.Length);
 			return bytes.Length;
 		}
 		public int Send(string fmt, params object[] v)
 		{
-			string s = string.Format(fmt, v);
-			return (Send(s));
+			return Send(string.Format(fmt, v));
 		}
 		/// <summary>
 		/// Every response goes through here so the trace file matches what the reader received,
@@ -141,7 +139,6 @@ namespace zalnoRa
 						// many characters.
 						int block_size = userOptions.SendTransferBlockSize;
 						string line;
-						int i = -1;
 						const int delay_factor = 50;
 						// With unbuffered sending, the loop pauses 50 ms after every 50 lines so
 						// the reader's receive side is not flooded.
@@ -174,7 +171,6 @@ namespace zalnoRa
 									// marked postable ("y").
 									desc = string.Format(" {0} {1} y", hi, lo);
 								}
-								i++;
 								sout += string.Format("{0}{1}\r\n", group, desc);
 								if (block_size == -1 || (block_size > 0 && sout.Length >= block_size))
 								{
@@ -242,7 +238,6 @@ namespace zalnoRa
 								}
 								NewsGroupLib.AppendGroups(brand, envelope, grand);
 								List<ForumNewsGroup> resultsOut = new List<ForumNewsGroup>(envelope.Results);
-								string trace = string.Format("{0} => pi: {1} res: {2} total: {3} grand: {4}", brand, pageindex, resultsOut.Count, envelope.TotalRecords, grand);
 								foreach (ForumNewsGroup result in resultsOut)
 								{
 									string group = string.Format("{0}.{1}.{2}", brand, result.Language, result.UniqueName);

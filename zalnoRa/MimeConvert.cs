@@ -97,7 +97,7 @@ namespace zalnoRa
                 return true;
 
             }
-            catch (Exception e0)
+            catch (Exception)
             {
             }
             return false;
@@ -117,10 +117,7 @@ namespace zalnoRa
             
             try
             {
-                string sName = "";
-                sName = CacheFileName;
-                
-                using (var stream = new StreamReader(sName, Encoding.UTF8))
+                using (var stream = new StreamReader(CacheFileName, Encoding.UTF8))
                 {
 
                     char[] DELIMITERS = new char[] { ',' };
@@ -152,7 +149,7 @@ namespace zalnoRa
 
 
             }
-            catch (Exception e0)
+            catch (Exception)
             {
             }
             return result;
@@ -200,10 +197,9 @@ namespace zalnoRa
         {
             try
             {
-                string[] ss = mid.Split(new string[] { "!", "@", "<", ">" }, StringSplitOptions.RemoveEmptyEntries);
-                return ss;
+                return mid.Split(new string[] { "!", "@", "<", ">" }, StringSplitOptions.RemoveEmptyEntries);
             }
-            catch (Exception e0)
+            catch (Exception)
             {
 
             }
@@ -227,9 +223,7 @@ namespace zalnoRa
 
         public static string ToHtml1(string MsgBody)
         {
-            string editor = MsgBody;
-            editor = editor.Replace("\r\n", "</br>\r\n");
-            return editor;
+            return MsgBody.Replace("\r\n", "</br>\r\n");
         }
 
         public static string ToHtml2(string MsgBody)
@@ -318,10 +312,9 @@ namespace zalnoRa
 
         private static string TextHttpToHttpLink(string text)
         {
-            var wwwAnroundedText = TextHttpToHttpLinkRegex.Replace(text,
+            return TextHttpToHttpLinkRegex.Replace(text,
                 m => String.Format("<a href=\"{0}\" target=_blank>{0}</a>", m.Value)
                 );
-            return wwwAnroundedText;
         }
 
         private static string HtmlLineBreak = "<br/>";
@@ -329,8 +322,7 @@ namespace zalnoRa
 
         private static string TextNewLinesToHtmlBr(string body)
         {
-            string s1 = body.Replace(MimeConvert.TextLineBreak, MimeConvert.HtmlLineBreak);
-            return s1;
+            return body.Replace(MimeConvert.TextLineBreak, MimeConvert.HtmlLineBreak);
         }
 
 

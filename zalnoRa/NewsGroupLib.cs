@@ -21,10 +21,8 @@ namespace zalnoRa
             if (nStart == 0)
                 wcHelperLib.DeleteFile(sFileName);
 
-            int nCount = nStart;
             using (StreamWriter sw = new StreamWriter(sFileName, true))
             {
-                nCount++;
                 // Dots are removed from the unique name because the group name is split on dots
                 // into brand, language and group when it is read back.
                 string s1 = ng.UniqueName.Replace(".", "");
@@ -55,10 +53,8 @@ namespace zalnoRa
             if (nStart == 0)
                 wcHelperLib.DeleteFile(fName);
 
-            int nCount = nStart;
             using (StreamWriter sw = new StreamWriter(fName, true))
             {
-                nCount++;
                 string s1 = ng.UniqueName.Replace(".", "");
                 string s0 = string.Format("{0}.{1}.{2} {3,2} {4} {5} |", sBrand, ng.Language, s1, ng.GroupType, ng.IsPrivate, ng.IsLocked);
                 string s = s0 + ",";
@@ -84,7 +80,6 @@ namespace zalnoRa
             if (nStart == 0)
                 wcHelperLib.DeleteFile(fileName);
 
-            int iCount = nStart;
             using (StreamWriter sw = new StreamWriter(fileName, true))
             {
                 // Loops to TotalRecords and indexes Results by it, so it relies on TotalRecords
@@ -92,7 +87,6 @@ namespace zalnoRa
                 for (int i = 0; i < ngc.TotalRecords; i++)
                 {// go through all lines
                     ForumNewsGroup ng = ngc.Results[i];
-                    iCount++;
 
                     string s1 = ng.UniqueName.Replace(".", "");
                     string s0 = string.Format("{0}.{1}.{2}", sBrand, ng.Language, s1);
@@ -120,13 +114,11 @@ namespace zalnoRa
             if (nStart == 0)
                 wcHelperLib.DeleteFile(fileName);
 
-            int iCount = nStart;
             using (StreamWriter sw = new StreamWriter(fileName, true))
             {
                 for (int i = 0; i < ngc.TotalRecords; i++)
                 {// go through all lines
                     ForumNewsGroup ng = ngc.Results[i];
-                    iCount++;
 
                     string s1 = ng.UniqueName.Replace(".", "");
                     string s0 = string.Format("{0}.{1}.{2}", sBrand, ng.Language, s1);
@@ -153,17 +145,12 @@ namespace zalnoRa
             tv.Nodes.Clear();
             try
             {
-                string sName = "";
-                sName = Form1.ALL_NEWSGROUPS_FILE;
-                using (var stream = new StreamReader(sName, Encoding.UTF8))
+                using (var stream = new StreamReader(Form1.ALL_NEWSGROUPS_FILE, Encoding.UTF8))
                 {
                     char[] DELIMITERS = new char[] { ',' };
                     string s;
-                    int y = 0;
-                    int nBad = 0;
                     while ((s = stream.ReadLine()) != null)
                     {
-                        y++;
                         {
                             // A limit of 4 keeps any commas inside the description in the last
                             // part.
@@ -215,10 +202,6 @@ namespace zalnoRa
                                     tn2.Tag = parts.Length > 3 ? parts[3] : "";
                                 }
                             }
-                            else
-                            {
-                                nBad++;
-                            }
 
 
                         }
@@ -247,17 +230,12 @@ namespace zalnoRa
             tv.Nodes.Clear();
             try
             {
-                string sName = "";
-                sName = Form1.ALL_NEWSGROUPS_FILE;
-                using (var stream = new StreamReader(sName, Encoding.UTF8))
+                using (var stream = new StreamReader(Form1.ALL_NEWSGROUPS_FILE, Encoding.UTF8))
                 {
                     char[] DELIMITERS = new char[] { ',' };
                     string s;
-                    int y = 0;
-                    int nBad = 0;
                     while ((s = stream.ReadLine()) != null)
                     {
-                        y++;
                         {
                             string[] parts = s.Split(DELIMITERS, 4);
                             if (parts.Length > 2)
@@ -309,10 +287,6 @@ namespace zalnoRa
                                     tn2.Tag = parts.Length > 3 ? parts[3] : "";
                                 }
                             }
-                            else
-                            {
-                                nBad++;
-                            }
 
 
                         }
@@ -363,8 +337,6 @@ namespace zalnoRa
                             // the file and later pages and brands append.
                             AppendGroups(sb0, ngc, iCount);
                             worker.ReportProgress(1, tv);
-                            List<ForumNewsGroup> ng0 = new List<ForumNewsGroup>(ngc.Results);
-                            string s = string.Format("{0} => pi: {1} res: {2} total: {3} grand: {4}", new object[] { sb0, iStart, ng0.Count, ngc.TotalRecords, iCount });
                             // iStart is a page index rather than a record offset, so it goes up by
                             // one per page.
                             iStart++;
@@ -376,7 +348,7 @@ namespace zalnoRa
 
                 }
             }
-            catch (Exception e0)
+            catch (Exception)
             {
                 throw; // the caller must not take a partly written file for a whole one
             }
@@ -414,8 +386,6 @@ namespace zalnoRa
                                 break;
                             AppendGroupsNew(sBrand, ngs, iCount);
                             worker.ReportProgress(1, tv);
-                            List<ForumNewsGroup> ng0 = new List<ForumNewsGroup>(ngs.Results);
-                            string s = string.Format("{0} => pi: {1} res: {2} total: {3} grand: {4}", new object[] { sBrand, iStart, ng0.Count, ngs.TotalRecords, iCount });
                             iStart++;
                             iCount += ngs.TotalRecords;
                         }
@@ -427,7 +397,7 @@ namespace zalnoRa
 
 
             }
-            catch (Exception e0)
+            catch (Exception)
             {
                 throw; // the caller must not take a partly written file for a whole one
             }
@@ -450,7 +420,7 @@ namespace zalnoRa
                     return bm.DiscussionId;
 
             }
-            catch (Exception e0)
+            catch (Exception)
             {
 
             }

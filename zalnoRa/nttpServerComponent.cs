@@ -359,8 +359,7 @@ namespace zalnoRa
         public bool MatchDispatch(ClientData ctcp, string[] argv)
         {
             ctcp.nCommandCount++;
-            string current = String.Join(" ", argv);
-            ctcp.SessionLog("C", current + "\r\n");
+            ctcp.SessionLog("C", String.Join(" ", argv) + "\r\n");
             return cmap.run(ctcp, argv[0], argv);
         }
 
@@ -432,8 +431,7 @@ namespace zalnoRa
 
                     if (fi != null)
                     {
-                        Boolean b = fi(ctcp, argv);
-                        return b;
+                        return fi(ctcp, argv);
                     }
                     ctcp.SendLog("503 Illegal nntpCommands\r\n");
                     return true;
@@ -614,31 +612,31 @@ namespace zalnoRa
                     fa.Body = string.Empty;
                     // default is text/plain; charset=us-ascii
                     Boolean bWasHtmlTypeMessage = false;
-                    if (((MimeHeader)mm.ContentHeader).cType.ToLower() == "text")
+                    if (mm.ContentHeader.cType.ToLower() == "text")
                     {
-                        if (((MimeHeader)mm.ContentHeader).cTypeKind.ToLower() == "html")
+                        if (mm.ContentHeader.cTypeKind.ToLower() == "html")
                         {
                             bWasHtmlTypeMessage = true;
                             fa.Body = mm.Body;
                         }
-                        if (((MimeHeader)mm.ContentHeader).cTypeKind.ToLower() == "plain")
+                        if (mm.ContentHeader.cTypeKind.ToLower() == "plain")
                         {
                             fa.Body = mm.Body;
                         }
                     }
-                    if ((fa.Body == string.Empty) && (((MimeHeader)mm.ContentHeader).cType.ToLower() == "multipart"))
+                    if ((fa.Body == string.Empty) && (mm.ContentHeader.cType.ToLower() == "multipart"))
                     {
                         foreach (MimeMessage mmPart in mm.Parts)
                         {
-                            if (((MimeHeader)mmPart.ContentHeader).cType.ToLower() == "text")
+                            if (mmPart.ContentHeader.cType.ToLower() == "text")
                             {
-                                if (((MimeHeader)mmPart.ContentHeader).cTypeKind.ToLower() == "html")
+                                if (mmPart.ContentHeader.cTypeKind.ToLower() == "html")
                                 {
                                     bWasHtmlTypeMessage = true;
                                     fa.Body = mmPart.Body;
                                     break;
                                 }
-                                if (((MimeHeader)mmPart.ContentHeader).cTypeKind.ToLower() == "plain")
+                                if (mmPart.ContentHeader.cTypeKind.ToLower() == "plain")
                                 {
                                     if (mmPart.ContentHeader.cEncoding == "base64")
                                     {
@@ -656,7 +654,7 @@ namespace zalnoRa
                                         fa.Body = mmPart.Body;
                                     }
                                 }
-                                if (((MimeHeader)mmPart.ContentHeader).cTypeKind.ToLower() == "x-vcard")
+                                if (mmPart.ContentHeader.cTypeKind.ToLower() == "x-vcard")
                                 {
                                     if (mmPart.ContentHeader.cEncoding == "base64")
                                     {
@@ -986,11 +984,9 @@ namespace zalnoRa
                     }
 
                     ctcp.SendLog("224 Overview information follows\r\n");
-                    int n = 0;
                     foreach (KeyValuePair<int, ForumsServiceReference.BriefMessage> kvp in bmsgs)
                     {
                         var bm = kvp.Value;
-                        n++;
                         string strReference = "";
                         string strSize = "";
                         string strIdentity = "";
@@ -1381,12 +1377,10 @@ namespace zalnoRa
                     }
 
                     ctcp.SendLog("221 Header follows\r\n");
-                    int n = 0;
                     foreach (KeyValuePair<int, ForumsServiceReference.BriefMessage> kvp in bmsgs)
                     {
                         var bm = kvp.Value;
 
-                        n++;
                         string strReplyid = "";
                         if (bm.ParentId != null)
                         {
