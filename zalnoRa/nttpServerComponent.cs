@@ -38,7 +38,7 @@ namespace zalnoRa
 
         
         private int port = 119;
-        private IPAddress localAddr = IPAddress.Parse("0.0.0.0");
+        private IPAddress localAddr = IPAddress.Any;
 
         public AutoResetEvent StartupEvent = new AutoResetEvent(false);
         public AutoResetEvent ShutDownEvent = new AutoResetEvent(false);
@@ -169,7 +169,7 @@ namespace zalnoRa
                 catch (SocketException exc)
                 {
                     // check for stop command error
-                    if (exc.ErrorCode != 10004)
+                    if (exc.SocketErrorCode != SocketError.Interrupted)
                     {
                         bwAsync.ReportProgress(0, string.Format("! SocketException: ErrorCode: {0}", exc.ErrorCode ));
                         
@@ -496,7 +496,7 @@ namespace zalnoRa
             {
                 string data = "";
                 data += "101 CAPABILITIES\r\n";
-                data += "VERSION 7.0.453.4\r\n";
+                data += "VERSION " + Form1.PRODUCT_VERSION + "\r\n";
                 data += "READER\r\n";
                 data += "LIST ACTIVE NEWSGROUPS OVERVIEW.FMT\r\n";
                 data += ".\r\n";
